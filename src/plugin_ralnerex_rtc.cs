@@ -435,7 +435,7 @@ namespace plugins
                 {
                     destServico.Valores.ValorLiquidoNfse = destServico.Valores.ValorLiquidoNfse - origServico.Valores.ValorCofins;
                 }
-                if (origServico.Valores.ValorIssSpecified)
+                if (origServico.Valores.ValorInssSpecified)
                 {
                     destServico.Valores.ValorLiquidoNfse = destServico.Valores.ValorLiquidoNfse - origServico.Valores.ValorInss;
                 }
@@ -733,7 +733,7 @@ namespace plugins
                                     // Verifica se a NFSe possui ResíduoReembolso ou Repasse de Receita
                                     if (origDclIBSCBS.valores.gReeRepRes != null && origDclIBSCBS.valores.gReeRepRes.documentos != null && origDclIBSCBS.valores.gReeRepRes.documentos.Count > 0)
                                     {
-                                        destRps.IBSCBS.IBSValorReembolso = origDclIBSCBS.valores.gReeRepRes.documentos[i].vlrReeRepRes;
+                                        destRps.IBSCBS.IBSValorReembolso = origDclIBSCBS.valores.gReeRepRes.documentos[0].vlrReeRepRes;
                                     }
                                     else
                                     {
