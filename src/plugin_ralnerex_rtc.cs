@@ -64,6 +64,7 @@ namespace plugins
 
             Nfes f = new Nfes();
             f.Url = url;            
+            ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             if (url.StartsWith("https"))
                 f.ClientCertificates.Add(certificado);
 
@@ -136,6 +137,7 @@ namespace plugins
 
                 Nfes f = new Nfes();
                 f.Url = url;                
+                ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
                 System.Net.ServicePointManager.Expect100Continue = false;
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
                 if (url.StartsWith("https"))
@@ -192,6 +194,7 @@ namespace plugins
 
             Nfes f = new Nfes();
             f.Url = url;            
+            ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             if (url.StartsWith("https"))
                 f.ClientCertificates.Add(certificado);
 
@@ -241,6 +244,7 @@ namespace plugins
 
             Nfes f = new Nfes();
             f.Url = url;            
+            ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             if (url.StartsWith("https"))
                 f.ClientCertificates.Add(certificado);
 

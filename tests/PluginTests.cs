@@ -85,6 +85,17 @@ namespace tests
         }
 
         [Fact]
+        public void Versao_e_RetornaURLs()
+        {
+            string versao = "", producao = "", homologacao = "";
+            plugin.Versao(ref versao);
+            plugin.RetornaURLs(ref producao, ref homologacao);
+            Assert.Equal("4", versao);
+            Assert.Equal("http://speedgov.com.br/wsSIGLA_MUNICIPIO/Nfes?wsdl", producao);
+            Assert.Equal("http://speedgov.com.br/wsmod/Nfes?wsdl", homologacao);
+        }
+
+        [Fact]
         public void EnviarLoteRps_aceito_e_ConsultarLoteRps_pelo_protocolo()
         {
             string resposta = Envia(Lote("10000000000101"));
