@@ -105,7 +105,7 @@ namespace plugins
             }
             catch (Exception ex)
             {
-            
+                throw;
             }
         }
 
@@ -825,7 +825,7 @@ namespace plugins
                         destTomador.Endereco.Uf = origTomador.Endereco.Uf;
                         destTomador.Endereco.CepSpecified = true;
                         destTomador.Endereco.Cep = origTomador.Endereco.Cep;
-                        if(destTomador.Endereco.CodigoMunicipio == origServico.CodigoMunicipio)
+                        if(destTomador.Endereco.CodigoMunicipio == origServico.CodigoMunicipio && destTomador.IdentificacaoTomador != null)
                             destTomador.IdentificacaoTomador.InscricaoMunicipal = origTomador.IdentificacaoTomador.InscricaoMunicipal;
                     }
                     if (origTomador.Contato != null)
@@ -911,11 +911,11 @@ namespace plugins
                 nfseDest.ValoresNfse.ValorIssSpecified = false;
                 nfseDest.ValoresNfse.ValorLiquidoNfse = 
                     nfseOrig.Servico.Valores.ValorServicos 
-                    - (nfseOrig.Servico.Valores.ValorPisSpecified ? 0 : nfseOrig.Servico.Valores.ValorPis)
-                    - (nfseOrig.Servico.Valores.ValorCofinsSpecified ? 0 : nfseOrig.Servico.Valores.ValorCofins)
-                    - (nfseOrig.Servico.Valores.ValorInssSpecified ? 0 : nfseOrig.Servico.Valores.ValorInss)
-                    - (nfseOrig.Servico.Valores.ValorIrSpecified ? 0 : nfseOrig.Servico.Valores.ValorIr)
-                    - (nfseOrig.Servico.Valores.ValorCsllSpecified ? 0 : nfseOrig.Servico.Valores.ValorCsll);
+                    - (nfseOrig.Servico.Valores.ValorPisSpecified ? nfseOrig.Servico.Valores.ValorPis : 0)
+                    - (nfseOrig.Servico.Valores.ValorCofinsSpecified ? nfseOrig.Servico.Valores.ValorCofins : 0)
+                    - (nfseOrig.Servico.Valores.ValorInssSpecified ? nfseOrig.Servico.Valores.ValorInss : 0)
+                    - (nfseOrig.Servico.Valores.ValorIrSpecified ? nfseOrig.Servico.Valores.ValorIr : 0)
+                    - (nfseOrig.Servico.Valores.ValorCsllSpecified ? nfseOrig.Servico.Valores.ValorCsll : 0);
             }           
 
             nfseDest.ValorCreditoSpecified = false;            

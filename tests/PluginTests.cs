@@ -106,6 +106,11 @@ namespace tests
             Assert.Equal("4", Tag(consulta, "Situacao"));
             Assert.Equal("101A1", Tag(consulta, "IdentificacaoRps"));
             Assert.NotNull(Tag(consulta, "CodigoVerificacao"));
+
+            // a customer without identification, at an address in the service's municipality
+            BeltaroEnviarLoteRpsEnvio semIdentificacao = Lote("10000000000102");
+            semIdentificacao.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.IdentificacaoTomador = null;
+            Assert.Equal("1", Tag(Envia(semIdentificacao), "NumeroLote"));
         }
 
         [Fact]
@@ -148,6 +153,10 @@ namespace tests
             Assert.Equal("E3", Tag(consulta, "Codigo"));
 
             Assert.Equal("99", Tag(ConsultaLote("10000000000303", "A.999"), "Codigo"));
+
+            // a refusal that can't be kept under lotes/ is an error, not a local key
+            Directory.Delete("lotes", true);
+            Assert.ThrowsAny<IOException>(() => Envia(Lote("10000000000303")));
         }
 
         [Fact]
