@@ -76,36 +76,26 @@ namespace plugins
             XmlDocument xd = new XmlDocument();
             xd.XmlResolver = null;
             xd.LoadXml(resp);
-            XmlNodeList xnlProtocolo = null;
-            XmlNodeList xnlNumeroLote = null;
-            XmlNodeList xnlDataRecebimento = null;
-            try
+            XmlNodeList xnlProtocolo = xd.GetElementsByTagName("Protocolo");
+            XmlNodeList xnlNumeroLote = xd.GetElementsByTagName("NumeroLote");
+            XmlNodeList xnlDataRecebimento = xd.GetElementsByTagName("DataRecebimento");
+            if (xnlNumeroLote != null && xnlNumeroLote.Count > 0)
             {
-                xnlProtocolo = xd.GetElementsByTagName("Protocolo");
-                xnlNumeroLote = xd.GetElementsByTagName("NumeroLote");
-                xnlDataRecebimento = xd.GetElementsByTagName("DataRecebimento");
-                if (xnlNumeroLote != null && xnlNumeroLote.Count > 0)
-                {
-                    resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + xnlNumeroLote[0].InnerText + "</NumeroLote><DataRecebimento>" + xnlDataRecebimento[0].InnerText + "</DataRecebimento><Protocolo>" + xnlProtocolo[0].InnerText + "</Protocolo></EnviarLoteRpsResposta>";
-                }
-                else
-                {
-                    string situacao = "3";
-                    string msg = retornaMesagemRetorno(resp, ref situacao);
-                    XmlNodeList xnlServico = xd.GetElementsByTagName("MensagemRetorno", "*");
-                    if (xnlServico != null && xnlServico.Count > 0)
-                    {
-                        string chave = envio.ComplementoRps[0].IdentificacaoRps.Serie + "." + envio.ComplementoRps[0].IdentificacaoRps.Numero;
-                        resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote + "</NumeroLote><DataRecebimento>" + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") + "</DataRecebimento><Protocolo>" + chave + "</Protocolo></EnviarLoteRpsResposta>";
-                        string registro = "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>" + situacao + "</Situacao><ListaMensagemRetorno>" + msg + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
-                        string nomeArquivo = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + chave;
-                        GravaRetornoConsultarLote(registro, nomeArquivo);
-                    }
-                }
+                resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + xnlNumeroLote[0].InnerText + "</NumeroLote><DataRecebimento>" + xnlDataRecebimento[0].InnerText + "</DataRecebimento><Protocolo>" + xnlProtocolo[0].InnerText + "</Protocolo></EnviarLoteRpsResposta>";
             }
-            catch (Exception ex)
+            else
             {
-                throw;
+                string situacao = "3";
+                string msg = retornaMesagemRetorno(resp, ref situacao);
+                XmlNodeList xnlServico = xd.GetElementsByTagName("MensagemRetorno", "*");
+                if (xnlServico != null && xnlServico.Count > 0)
+                {
+                    string chave = envio.ComplementoRps[0].IdentificacaoRps.Serie + "." + envio.ComplementoRps[0].IdentificacaoRps.Numero;
+                    resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote + "</NumeroLote><DataRecebimento>" + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") + "</DataRecebimento><Protocolo>" + chave + "</Protocolo></EnviarLoteRpsResposta>";
+                    string registro = "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>" + situacao + "</Situacao><ListaMensagemRetorno>" + msg + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                    string nomeArquivo = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + chave;
+                    GravaRetornoConsultarLote(registro, nomeArquivo);
+                }
             }
         }
 
@@ -138,8 +128,8 @@ namespace plugins
                 Nfes f = new Nfes();
                 f.Url = url;                
                 ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
-                System.Net.ServicePointManager.Expect100Continue = false;
-                System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
+                ServicePointManager.Expect100Continue = false;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
                 if (url.StartsWith("https"))
                     f.ClientCertificates.Add(certificado);
 
@@ -151,10 +141,8 @@ namespace plugins
             XmlDocument xd = new XmlDocument();
             xd.XmlResolver = null;
             xd.LoadXml(resp);
-            XmlNodeList xnlLista = null;
-
             // Lote ok
-            xnlLista = xd.GetElementsByTagName("CompNfse");            
+            XmlNodeList xnlLista = xd.GetElementsByTagName("CompNfse");            
             if (xnlLista != null && xnlLista.Count > 0)
             {
                 resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao><ListaNfse>" + MontaCompNfse(resp) + "</ListaNfse></ConsultarLoteRpsResposta>";
@@ -206,10 +194,8 @@ namespace plugins
             XmlDocument xd = new XmlDocument();
             xd.XmlResolver = null;
             xd.LoadXml(resp);
-            XmlNodeList xnlLista = null;
-
             // Resposta ok
-            xnlLista = xd.GetElementsByTagName("CompNfse");
+            XmlNodeList xnlLista = xd.GetElementsByTagName("CompNfse");
             if (xnlLista != null && xnlLista.Count > 0)
             {
                 resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?><ConsultarNfseRpsResposta  xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + MontaCompNfse(resp) + "</ConsultarNfseRpsResposta>";
@@ -256,10 +242,8 @@ namespace plugins
                 XmlDocument xd = new XmlDocument();
                 xd.XmlResolver = null;
                 xd.LoadXml(resp);
-                XmlNodeList xnlLista = null;
-
                 // Resposta ok
-                xnlLista = xd.GetElementsByTagName("CompNfse");                
+                XmlNodeList xnlLista = xd.GetElementsByTagName("CompNfse");                
                 if (xnlLista != null && xnlLista.Count > 0)
                 {
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ConsultarNfseFaixaResposta  xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaNfse>" + MontaCompNfse(resp) + "</ListaNfse></ConsultarNfseFaixaResposta>";
@@ -641,7 +625,7 @@ namespace plugins
                                     destRps.IBSCBS.IBSCBSBaseCalculoSpecified = true;
                                     destRps.IBSCBS.IBSCBSBaseCalculo = origTotal.vBCIBSCBS.Value;
 
-                                    valorTotalIBSCBS = (decimal)origTotal.vBCIBSCBS.Value;
+                                    valorTotalIBSCBS = origTotal.vBCIBSCBS.Value;
 
                                     for (int j = 0; j < envio.ComplementoServicos.Length; j++)
                                     {
@@ -1109,9 +1093,9 @@ namespace plugins
 
                 return dados;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return dados = "<ConsultarLoteRpsResposta><Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + nomeArquivo + " não encontrado na pasta lotes!</Mensagem><Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                return "<ConsultarLoteRpsResposta><Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + nomeArquivo + " não encontrado na pasta lotes!</Mensagem><Correcao></Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
             }
         }
 
@@ -1173,10 +1157,7 @@ namespace plugins
             XmlNodeList xnlData = xdResp.GetElementsByTagName("DataEmissaoRps");
             string data = xnlData[0].InnerText;
             
-            string dataHora = "";
-            data += "T00:00:00";
-
-            dataHora = data;
+            string dataHora = data + "T00:00:00";
 
             XmlNodeList xnlEmissao = xdResp.GetElementsByTagName("DataEmissao", "*");
             string dataEmissao = xnlEmissao[0].InnerText + "T00:00:00";
