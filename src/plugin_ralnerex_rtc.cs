@@ -87,8 +87,8 @@ namespace plugins
             {
                 string situacao = "3";
                 string msg = retornaMesagemRetorno(resp, ref situacao);
-                XmlNodeList xnlServico = xd.GetElementsByTagName("MensagemRetorno", "*");
-                if (xnlServico != null && xnlServico.Count > 0)
+                XmlNodeList xnlMensagens = xd.GetElementsByTagName("MensagemRetorno", "*");
+                if (xnlMensagens != null && xnlMensagens.Count > 0)
                 {
                     string chave = envio.ComplementoRps[0].IdentificacaoRps.Serie + "." + envio.ComplementoRps[0].IdentificacaoRps.Numero;
                     resposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote + "</NumeroLote><DataRecebimento>" + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") + "</DataRecebimento><Protocolo>" + chave + "</Protocolo></EnviarLoteRpsResposta>";
@@ -1068,9 +1068,9 @@ namespace plugins
             return nret.ToString();
         }
 
-        private void GravaRetornoConsultarLote(string resposta, string chave)
+        private void GravaRetornoConsultarLote(string resposta, string nomeArquivo)
         {
-            StreamWriter wr = new StreamWriter("lotes\\" + chave);
+            StreamWriter wr = new StreamWriter("lotes\\" + nomeArquivo);
             wr.WriteLine(resposta);
             wr.Close();
         }
@@ -1101,8 +1101,8 @@ namespace plugins
 
         private string retornaMesagemRetorno(string resp)
         {
-            string msgreturn = "";
-            return retornaMesagemRetorno(resp, ref msgreturn);
+            string situacao = "";
+            return retornaMesagemRetorno(resp, ref situacao);
         }
 
         private string retornaMesagemRetorno(string resp, ref string situacao)
@@ -1112,28 +1112,24 @@ namespace plugins
             XmlDocument xd = new XmlDocument();
             xd.XmlResolver = null;
             xd.LoadXml(resp);
-            XmlNodeList xnlServico = xd.GetElementsByTagName("MensagemRetorno", "*"); 
-            if(xnlServico != null && xnlServico.Count > 0)
+            XmlNodeList xnlMensagens = xd.GetElementsByTagName("MensagemRetorno", "*"); 
+            if(xnlMensagens != null && xnlMensagens.Count > 0)
             {
-                string msg = xnlServico[0].FirstChild.Value;
-                XmlNodeList xnServicos = xd.GetElementsByTagName("MensagemRetorno", "*");
-                if (xnlServico != null && xnlServico.Count > 0)
+                string msg = xnlMensagens[0].FirstChild.Value;
+                for (int i = 0; i < xnlMensagens.Count; i++)
                 {
-                    for (int i = 0; i < xnServicos.Count; i++)
+                    XmlNode xnMensagem = xnlMensagens[i];
+                    string cod = "";
+                    string mensagem = "";
+                    string correcao = "";
+                    foreach (XmlNode xnCampo in xnMensagem.ChildNodes)
                     {
-                        XmlNode xn2 = xnServicos[i];
-                        string cod = "";
-                        string mensagem = "";
-                        string correcao = "";
-                        foreach (XmlNode xn3 in xn2.ChildNodes)
-                        {
-                            if (xn3.LocalName.Equals("Codigo")) cod = xn3.InnerText;
-                            else if (xn3.LocalName.Equals("Mensagem")) mensagem = xn3.InnerText;
-                            else if (xn3.LocalName.Equals("Correcao")) correcao = xn3.InnerText;
-                        }
-                        msgreturn = msgreturn + "<MensagemRetorno><Codigo>" + cod + "</Codigo><Mensagem>" + mensagem + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno>";
-                        if (cod.Equals("E221")) situacao = "2";
+                        if (xnCampo.LocalName.Equals("Codigo")) cod = xnCampo.InnerText;
+                        else if (xnCampo.LocalName.Equals("Mensagem")) mensagem = xnCampo.InnerText;
+                        else if (xnCampo.LocalName.Equals("Correcao")) correcao = xnCampo.InnerText;
                     }
+                    msgreturn = msgreturn + "<MensagemRetorno><Codigo>" + cod + "</Codigo><Mensagem>" + mensagem + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno>";
+                    if (cod.Equals("E221")) situacao = "2";
                 }
 
                 return msgreturn;
